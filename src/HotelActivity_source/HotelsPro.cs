@@ -64,7 +64,7 @@ namespace HotelSources
                                         if (dr["Address"] != DBNull.Value) hotelInfo.Address = Convert.ToString(dr["Address"]);
                                         if (dr["Description"] != DBNull.Value) hotelInfo.HotelDescription = Convert.ToString(dr["Description"]);
                                         if (dr["CheckInTime"] != DBNull.Value) hotelInfo.CheckInTime = Convert.ToString(dr["CheckInTime"]);
-                                        if (dr["CheckOutTime"] != DBNull.Value) hotelInfo.CheckInTime = Convert.ToString(dr["CheckOutTime"]);
+                                        if (dr["CheckOutTime"] != DBNull.Value) hotelInfo.CheckOutTime = Convert.ToString(dr["CheckOutTime"]);
                                         if (dr["HotelPicture"] != DBNull.Value)
                                         {
                                             hotelInfo.Images = new Image[1];
