@@ -36,17 +36,17 @@ namespace HotelsProApi
         // Dubai (DXB) and Paris (PAR); HP19999 is known to no static data file
         private static readonly Offer[] Inventory =
         {
-            new Offer("HP10001", "DXB", "Deluxe", "Double room, sea view", 80m, new[] { "RO", "BB", "HB" }, false, null, "Tourism fee payable at the hotel."),
+            new Offer("HP10001", "DXB", "Deluxe", "Double room, sea view", 80m, new[] { "RO", "BC", "HB" }, false, null, "Tourism fee payable at the hotel."),
             new Offer("HP10001", "DXB", null, "Standard twin room", 60m, new[] { "RO" }, true, null, ""),
-            new Offer("HP10002", "DXB", "Superior", "Double room", 55m, new[] { "BB" }, false, 1.05m, ""),
+            new Offer("HP10002", "DXB", "Superior", "Double room", 55m, new[] { "BE" }, false, 1.05m, ""),
             new Offer("HP10003", "DXB", "Studio", "Studio with kitchenette", 70m, new[] { "RO", "AI" }, false, null, ""),
             new Offer("HP19999", "DXB", "Standard", "Double room", 40m, new[] { "RO" }, false, null, ""),
-            new Offer("HP20001", "PAR", "Classic", "Double room, courtyard", 95m, new[] { "BB" }, false, null, "City tax payable at the hotel."),
+            new Offer("HP20001", "PAR", "Classic", "Double room, courtyard", 95m, new[] { "BC" }, false, null, "City tax payable at the hotel."),
             new Offer("HP20002", "PAR", null, "Studio apartment", 75m, new[] { "RO" }, true, null, "")
         };
 
-        // Supplement a person a night
-        private static readonly Dictionary<string, decimal> MealSupplements = new Dictionary<string, decimal> { { "RO", 0m }, { "BB", 12m }, { "HB", 30m }, { "AI", 70m } };
+        // Supplement a person a night, by HotelsPro meal code
+        private static readonly Dictionary<string, decimal> MealSupplements = new Dictionary<string, decimal> { { "RO", 0m }, { "BC", 12m }, { "BE", 12m }, { "HB", 30m }, { "AI", 70m } };
 
         #endregion
 
