@@ -253,6 +253,14 @@ namespace HotelSources.Tests
             Assert.Contains("401", failure.Response);
         }
 
+        [Fact]
+        public void ACancelTheSupplierRefusesReturnsItsError()
+        {
+            string response = ((IHotel)new HotelsPro()).CancelBookingRQRS(new HotelCancelRQRS { TraceId = Guid.NewGuid().ToString(), AgentSupplierMapping = run.SearchRequest.AgentSupplierMapping, SupplierRef = "B999999" });
+
+            Assert.Contains("(404) Not Found", Common.Deserialize<AuditError>(response).Message);
+        }
+
         #endregion
     }
 }

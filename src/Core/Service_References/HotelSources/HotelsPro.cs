@@ -15,8 +15,8 @@ namespace HotelSources
 {
     public partial class HotelsPro : IHotel
     {
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
         public static string HotelActionURL = "https://api2.hotelspro.com/api/v2/";
 
         private string GetBookingRQ(HotelBookRQ BookRequest, dynamic doc)
@@ -86,6 +86,8 @@ namespace HotelSources
                             Audit.Add(traceid, EventType.Cancel.ToString(), ex.Message, ex.ToString(), "HotelsPro", false, "", "");
                         }
                     }
+                    else
+                        pResponse = response;
 
                 }
                 else
