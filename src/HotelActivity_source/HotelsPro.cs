@@ -163,7 +163,7 @@ namespace HotelSources
                                         CancelPenaltyType cpt = new CancelPenaltyType();
                                         cpt.AmountPercent = new AmountPercentType();
                                         cpt.AmountPercent.BasisType = AmountPercentTypeBasisType.FirstNightAmtIncTax;
-                                        cpt.AmountPercent.Percent = Convert.ToDecimal(penalty.ratio.ToString().Replace("0.", "").Replace(".", ""));
+                                        cpt.AmountPercent.Percent = Convert.ToDecimal((double)penalty.ratio * 100);
                                         DateTime calDeadLine = _searchRequest.Request.StayDateRange.Start;
                                         if (policies.Count > 0 && i != policies.Count - 1)
                                         {

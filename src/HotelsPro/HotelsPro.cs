@@ -44,7 +44,7 @@ namespace HotelSources
                                 var cancelpen = new CancelPenaltyType();
                                 cancelpen.AmountPercent = new AmountPercentType();
                                 cancelpen.AmountPercent.BasisType = AmountPercentTypeBasisType.cancellationPenaltyAmount;
-                                cancelpen.AmountPercent.Percent = Convert.ToDecimal(inner["ratio"].ToString().Replace("0.", "").Replace(".", ""));
+                                cancelpen.AmountPercent.Percent = Convert.ToDecimal((double)inner["ratio"] * 100);
                                 var deadtime = CheckRatesRequest.StayDateRange.Start;
                                 if (i + 1 <= SellItem.Count - 1)
                                     deadtime = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(SellItem[i + 1]["days_remaining"])).AddDays(-1));

@@ -36,7 +36,7 @@ namespace HotelSources
                                 CancelPenaltyType CP = new CancelPenaltyType();
                                 CP.AmountPercent = new AmountPercentType();
                                 CP.AmountPercent.BasisType = AmountPercentTypeBasisType.Percent;
-                                CP.AmountPercent.Percent = Convert.ToDecimal(Policy["ratio"].ToString().Replace("0.", "").Replace(".", ""));
+                                CP.AmountPercent.Percent = Convert.ToDecimal((double)Policy["ratio"] * 100);
                                 DateTime CP_Date = BookingRQ.StayDateRange.Start;
                                 if (policies.Count > 0 && pcount != policies.Count - 1)
                                     CP_Date = Convert.ToDateTime(BookingRQ.StayDateRange.Start.AddDays(-Convert.ToInt32(policies[pcount + 1]["days_remaining"]))).AddDays(-1);

@@ -113,7 +113,7 @@ namespace HotelSources
 
                                 if (hotelPrice == 0 || hotelPrice > Convert.ToDecimal(ratePlanCode))
                                 {
-                                    boardBasis = MapHotelBoardBasis.GetMappedBoardBasis(room["meal_type"].ToString());
+                                    boardBasis = mealType;
                                     hotelPrice = Math.Round(Convert.ToDecimal(ratePlanCode), 2);
                                 }
                             }
