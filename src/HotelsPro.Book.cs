@@ -16,9 +16,9 @@ namespace HotelSources
             string SupplierResponse = string.Empty;
             traceid = BookRequest.TraceId;
 
-            dynamic SupplierSearchRequest = null;
+            dynamic CheckRatesResponse = null;
 
-            bool hasWriteBookingDetailChanges = false;
+            bool isBooked = false;
             #region Get Credentials
             if (getCredentials(BookRequest.AgentSupplierMapping))
             {
@@ -26,9 +26,9 @@ namespace HotelSources
                 {
                     #region Prepare Supplier Request
 
-                    string RawSupplierSearchRequest = Core.Audit.FetchHotelXml("HP/Booking/CheckRates_RS_" + BookRequest.TraceId, "json");
-                    SupplierSearchRequest = Newtonsoft.Json.JsonConvert.DeserializeObject(RawSupplierSearchRequest);
-                    SupplierRequest = GetBookingRQ(BookRequest, SupplierSearchRequest);
+                    string RawCheckRatesResponse = Core.Audit.FetchHotelXml("HP/Booking/CheckRates_RS_" + BookRequest.TraceId, "json");
+                    CheckRatesResponse = Newtonsoft.Json.JsonConvert.DeserializeObject(RawCheckRatesResponse);
+                    SupplierRequest = GetBookingRQ(BookRequest, CheckRatesResponse);
                     Core.Audit.SaveXml("HP/Booking/RQ_" + traceid, SupplierRequest, "json");
 
                     #endregion
@@ -43,8 +43,8 @@ namespace HotelSources
                     #region Parse Response
                     try
                     {
-                        Response = GetBookingRS(SupplierSearchRequest, SupplierResponse,BookRequest, ref hasWriteBookingDetailChanges);
-                        Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "HotelsPro", BookRequest.Agent.UserName, hasWriteBookingDetailChanges.ToString(), SupplierRequest, SupplierResponse, Core.Common.Serialize(BookRequest), Response,"HP");
+                        Response = GetBookingRS(CheckRatesResponse, SupplierResponse,BookRequest, ref isBooked);
+                        Audit.InsertBookingDetail(BookRequest.FileBookingId, BookRequest.TraceId, "HotelsPro", BookRequest.Agent.UserName, isBooked.ToString(), SupplierRequest, SupplierResponse, Core.Common.Serialize(BookRequest), Response,"HP");
                     }
                     catch (Exception ex)
                     {

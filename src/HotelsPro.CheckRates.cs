@@ -30,7 +30,7 @@ namespace HotelSources
                     string request = string.Empty;
                     try
                     {
-                        request = CheckRatesRQ(CheckRatesRequest);
+                        request = GetCheckRatesRQ(CheckRatesRequest);
                         Audit.SaveXml("HP/Booking/CheckRates_RQ_" + traceid, request, "json");
                     }
                     catch (Exception e) { Audit.Add(traceid, EventType.Book.ToString(), "error while generating prebook request: Exception - " + e.Message, e.ToString(), "HotelsPro", false); }
@@ -40,7 +40,7 @@ namespace HotelSources
                         try
                         {
                             Audit.SaveXml("HP/Booking/CheckRates_RS_" + traceid, supplierResponse, "json");
-                            response = CheckRatesRS(supplierResponse,CheckRatesRequest);
+                            response = GetCheckRatesRS(supplierResponse, CheckRatesRequest);
                             Audit.Add(traceid, EventType.Book.ToString(), "successfully done supplier booking", String.Empty, "HotelsPro", true, request, supplierResponse);
                         }
                         catch (Exception e) { Audit.Add(traceid, EventType.Book.ToString(), "exception while parsing booking response: Exception - " + e.Message, e.ToString(), "HotelsPro", false, request); }
@@ -52,7 +52,7 @@ namespace HotelSources
             }
             catch (Exception ex)
             {
-                response = CheckRatesRS(supplierResponse,CheckRatesRequest);
+                response = GetCheckRatesRS(supplierResponse, CheckRatesRequest);
                 Audit.Add(traceid, EventType.Book.ToString(), ex.Message, ex.ToString(), "HotelsPro", false);
             }
             return response;
@@ -64,7 +64,7 @@ namespace HotelSources
         /// <summary>
         /// Builds the provision request path from the room type code
         /// </summary>
-        private string CheckRatesRQ(CheckRatesRQ CheckRequest)
+        private string GetCheckRatesRQ(CheckRatesRQ CheckRequest)
         {
             StringBuilder CheckRqstBuilder = new StringBuilder();
             CheckRqstBuilder.Append("provision/" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[0]);

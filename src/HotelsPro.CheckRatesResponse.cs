@@ -10,7 +10,7 @@ namespace HotelSources
 {
     public partial class HotelsPro : IHotel
     {
-        private string CheckRatesRS(string PreBookingRS, CheckRatesRQ CheckRatesRequest)
+        private string GetCheckRatesRS(string PreBookingRS, CheckRatesRQ CheckRatesRequest)
         {
             string strResponse = string.Empty;
             try
@@ -20,37 +20,37 @@ namespace HotelSources
                 CheckRatesRS CheckRatesResponse = new CheckRatesRS();
                 CheckRatesResponse.TraceId = traceid;
                 CheckRatesResponse.Status = "Fail";
-                var markup = string.Empty;
+                var minimumSellingPrice = string.Empty;
                 if (obj != null)
                 {
                     try
                     {
                         var ImportantInfo = string.Empty;
                         var SellingPrice = string.Empty;
-                        markup = obj["minimum_selling_price"];
-                        if (markup != "" && !string.IsNullOrEmpty(obj["minimum_selling_price"].ToString()) && Convert.ToDecimal(obj["minimum_selling_price"]) > Convert.ToDecimal(obj["price"]))
+                        minimumSellingPrice = obj["minimum_selling_price"];
+                        if (minimumSellingPrice != "" && !string.IsNullOrEmpty(obj["minimum_selling_price"].ToString()) && Convert.ToDecimal(obj["minimum_selling_price"]) > Convert.ToDecimal(obj["price"]))
                             SellingPrice = obj["minimum_selling_price"];
                         else
                             SellingPrice = obj["price"];
                         CheckRatesResponse.TotalAmount = Convert.ToString(Math.Round(Convert.ToDecimal(SellingPrice),2));
                         var Cancellations = new CancelPenaltiesType();
-                        dynamic SellItem = obj["policies"];
+                        dynamic policies = obj["policies"];
                         var supplierdeadline = string.Empty;
-                        if (SellItem != null && SellItem.Count > 0)
+                        if (policies != null && policies.Count > 0)
                         {
                             int i = 0; List<CancelPenaltyType> CancelPenalties = new List<CancelPenaltyType>();
-                            foreach (var inner in SellItem)
+                            foreach (var policy in policies)
                             {
                                 var cancelpen = new CancelPenaltyType();
                                 cancelpen.AmountPercent = new AmountPercentType();
                                 cancelpen.AmountPercent.BasisType = AmountPercentTypeBasisType.cancellationPenaltyAmount;
-                                cancelpen.AmountPercent.Percent = Convert.ToDecimal((double)inner["ratio"] * 100);
+                                cancelpen.AmountPercent.Percent = Convert.ToDecimal((double)policy["ratio"] * 100);
                                 var deadtime = CheckRatesRequest.StayDateRange.Start;
-                                if (i + 1 <= SellItem.Count - 1)
-                                    deadtime = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(SellItem[i + 1]["days_remaining"])).AddDays(-1));
+                                if (i + 1 <= policies.Count - 1)
+                                    deadtime = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(policies[i + 1]["days_remaining"])).AddDays(-1));
                                 if (string.IsNullOrEmpty(supplierdeadline))
-                                    supplierdeadline = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(inner["days_remaining"]))).ToString("yyyy-MM-dd");
-                                CancelPolicy.getCancelPolicyDeadLine(ref cancelpen, CheckRatesRequest.Agent, Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(inner["days_remaining"])), deadtime, traceid, "HotelsPro", ref CancelPenalties);
+                                    supplierdeadline = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(policy["days_remaining"]))).ToString("yyyy-MM-dd");
+                                CancelPolicy.getCancelPolicyDeadLine(ref cancelpen, CheckRatesRequest.Agent, Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(policy["days_remaining"])), deadtime, traceid, "HotelsPro", ref CancelPenalties);
                                 i++;
                             }
                             Cancellations.CancelPenalties = CancelPenalties.ToArray();
@@ -58,8 +58,8 @@ namespace HotelSources
                         CheckRatesResponse.CancelPolicies = Cancellations;
                         try
                         {
-                            var Supplierfilepath = Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelBookingEngine.HotelSource.HotelsPro.ToString(), "");
-                            HotelRoomRS Supplierdetails = Common.Deserialize<HotelRoomRS>(Supplierfilepath);
+                            var SupplierRoomsXml = Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelBookingEngine.HotelSource.HotelsPro.ToString(), "");
+                            HotelRoomRS Supplierdetails = Common.Deserialize<HotelRoomRS>(SupplierRoomsXml);
                             for (int j = 0; j < Supplierdetails.RoomTypes.Count(); j++)
                             {
                                 if (CheckRatesRequest.Accommodation.RoomTypeCode == Supplierdetails.RoomTypes[j].RoomTypeCode)

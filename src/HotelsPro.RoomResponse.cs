@@ -92,16 +92,16 @@ namespace HotelSources
 
 
                             RoomsType currentRoom = new RoomsType();
-                            List<RoomsType> duplicateGroup_A_Room = new List<RoomsType>();
-                            List<String> tmp_Room = new List<String>();
-                            List<String> tmp_Board = new List<String>();
+                            List<RoomsType> roomTypes = new List<RoomsType>();
+                            List<String> roomNames = new List<String>();
+                            List<String> boardNames = new List<String>();
                             currentRoom = new RoomsType();
                             foreach (var rooms in hotel.products)
                             {
                                 #region Initialize Object
                                 currentRoom = new RoomsType();
-                                tmp_Room = new List<String>();
-                                tmp_Board = new List<String>();
+                                roomNames = new List<String>();
+                                boardNames = new List<String>();
                                 #endregion
 
                                 foreach (var room in rooms.rooms)
@@ -109,34 +109,34 @@ namespace HotelSources
                                     var roomCategory = room.room_category;
                                     if (roomCategory != null)
                                     {
-                                        tmp_Room.Add(roomCategory.ToString() + "-" + room.room_description.ToString());
+                                        roomNames.Add(roomCategory.ToString() + "-" + room.room_description.ToString());
                                     }
                                     else
                                     {
-                                        tmp_Room.Add(room.room_description.ToString());
+                                        roomNames.Add(room.room_description.ToString());
                                     }
                                 }
 
-                                currentRoom.RoomType = HotelRoomsInfo.GetHotelRoomInfo(tmp_Room);
+                                currentRoom.RoomType = HotelRoomsInfo.GetHotelRoomInfo(roomNames);
 
                                 for (int i=0; i < _searchRequest.Request.Rooms.Length; i++)
                                 {
-                                    tmp_Board.Add(getMealType(rooms.meal_type.ToString()));                              
+                                    boardNames.Add(getMealType(rooms.meal_type.ToString()));                              
                                 }
 
-                                if (tmp_Board.All(x => x.Contains(getMealType(rooms.meal_type.ToString()))))
+                                if (boardNames.All(x => x.Contains(getMealType(rooms.meal_type.ToString()))))
                                 {
                                     currentRoom.FilterMealType = MapHotelBoardBasis.GetMappedBoardBasis(getMealType(rooms.meal_type.ToString()).ToUpper());
                                 }
-                                currentRoom.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(tmp_Board);
+                                currentRoom.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(boardNames);
                                 currentRoom.Status = "CheckRates";
                                 currentRoom.CheckCNX = true;
                                 currentRoom.CheckRatesMandatory = false;
                                 currentRoom.NonRefundable = (rooms.nonrefundable != null && rooms.nonrefundable.ToString() == "true");
-                                var AdditinalInfo = rooms.additional_info;
-                                if (AdditinalInfo != null && !string.IsNullOrEmpty(AdditinalInfo.ToString()))
+                                var AdditionalInfo = rooms.additional_info;
+                                if (AdditionalInfo != null && !string.IsNullOrEmpty(AdditionalInfo.ToString()))
                                 {
-                                    currentRoom.AdditionalDetails = AdditinalInfo;
+                                    currentRoom.AdditionalDetails = AdditionalInfo;
                                 }
                                 decimal totPrice = new decimal();
                                 if (rooms.minimum_selling_price != null && !string.IsNullOrEmpty(rooms.minimum_selling_price.ToString()) && Convert.ToDecimal(rooms.minimum_selling_price) > Convert.ToDecimal(rooms.price))
@@ -197,9 +197,9 @@ namespace HotelSources
                                 if (cPenalty.CancelPenalties != null) currentRoom.CancelPolicies = cPenalty;
                                 currentRoom.CnxPolicy = CancelPolicy.getCnxPolicy(currentRoom.CancelPolicies.CancelPenalties);
                                 #endregion
-                                duplicateGroup_A_Room.Add(currentRoom);
+                                roomTypes.Add(currentRoom);
                             }
-                            hotelInfo.RoomTypes = duplicateGroup_A_Room.ToArray();
+                            hotelInfo.RoomTypes = roomTypes.ToArray();
                             priceRS = Core.Common.Serialize(hotelInfo);
 
                             #endregion

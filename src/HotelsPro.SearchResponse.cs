@@ -83,7 +83,7 @@ namespace HotelSources
                                 continue;
                             }
                         }
-                        string ratePlanCode = string.Empty, boardBasis = string.Empty; ;
+                        string roomPrice = string.Empty, boardBasis = string.Empty; ;
                         decimal hotelPrice = 0;
                         foreach (var room in item["products"])
                         {
@@ -104,17 +104,17 @@ namespace HotelSources
 
                                 if (room["minimum_selling_price"] != null && !string.IsNullOrEmpty(room["minimum_selling_price"].ToString()) && Convert.ToDecimal(room["minimum_selling_price"]) > Convert.ToDecimal(room["price"]))
                                 {
-                                    ratePlanCode = room["minimum_selling_price"].ToString();
+                                    roomPrice = room["minimum_selling_price"].ToString();
                                 }
                                 else if (room["price"] != null && room["price"] != "")
                                 {
-                                    ratePlanCode = room["price"];
+                                    roomPrice = room["price"];
                                 }
 
-                                if (hotelPrice == 0 || hotelPrice > Convert.ToDecimal(ratePlanCode))
+                                if (hotelPrice == 0 || hotelPrice > Convert.ToDecimal(roomPrice))
                                 {
                                     boardBasis = mealType;
-                                    hotelPrice = Math.Round(Convert.ToDecimal(ratePlanCode), 2);
+                                    hotelPrice = Math.Round(Convert.ToDecimal(roomPrice), 2);
                                 }
                             }
                         }

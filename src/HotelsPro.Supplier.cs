@@ -147,7 +147,7 @@ namespace HotelSources
         }
     
 
-    private bool GetSupplierRS(string pRequest, ref string pSearchRS)
+    private bool GetSupplierRS(string pRequest, ref string pResponse)
         {
             HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create((!pRequest.Contains("static")?HotelActionURL:"")+(pRequest.Contains("book") ? pRequest.Split('?')[0] : pRequest));
             try
@@ -171,12 +171,12 @@ namespace HotelSources
                 using (HttpWebResponse objResponse = (HttpWebResponse)objRequest.GetResponse())
                 {
                     StreamReader stResponse = new StreamReader(objResponse.GetResponseStream());
-                    pSearchRS = stResponse.ReadToEnd();
+                    pResponse = stResponse.ReadToEnd();
                 }
             }
             catch (Exception ex)
             {
-                pSearchRS = Audit.SerializeError(ex.Message, traceid);
+                pResponse = Audit.SerializeError(ex.Message, traceid);
                 return false;
             }
             return true;

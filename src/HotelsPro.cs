@@ -192,13 +192,13 @@ namespace HotelSources
 
 
             // Hotel List
-            StringBuilder huidlist = new StringBuilder();
+            StringBuilder hotelCodes = new StringBuilder();
             if (!string.IsNullOrEmpty(request.HotelCity.HotelsProHC))
             {
-                huidlist.Append(request.HotelCity.HotelsProHC.Trim().TrimStart(',').TrimEnd(','));
+                hotelCodes.Append(request.HotelCity.HotelsProHC.Trim().TrimStart(',').TrimEnd(','));
             }
 
-            rq.Append("search/?pax=" + paxes + "&checkin=" + request.StayDateRange.Start.ToString("yyyy-MM-dd") + "&checkout=" + request.StayDateRange.End.ToString("yyyy-MM-dd") + "&" + ((huidlist.ToString() != "") ? "hotel_code=" + huidlist.ToString() : "destination_code=" + request.HotelCity.HotelsProCode.Split(',')[0]) + "&client_nationality=" + _searchRequest.GeneralInfo.ClientNationality + "&currency=" + _searchRequest.GeneralInfo.RequestedCurrency);
+            rq.Append("search/?pax=" + paxes + "&checkin=" + request.StayDateRange.Start.ToString("yyyy-MM-dd") + "&checkout=" + request.StayDateRange.End.ToString("yyyy-MM-dd") + "&" + ((hotelCodes.ToString() != "") ? "hotel_code=" + hotelCodes.ToString() : "destination_code=" + request.HotelCity.HotelsProCode.Split(',')[0]) + "&client_nationality=" + _searchRequest.GeneralInfo.ClientNationality + "&currency=" + _searchRequest.GeneralInfo.RequestedCurrency);
 
             return rq.ToString();
         }
