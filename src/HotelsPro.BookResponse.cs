@@ -14,8 +14,7 @@ namespace HotelSources
             string BookResponse = string.Empty;
             try
             {
-                var docPost = JsonConvert.DeserializeObject(BookingRS);
-                dynamic root = docPost;
+                dynamic root = JsonConvert.DeserializeObject(BookingRS);
                 HotelBookRS BookRS = new HotelBookRS();
                 BookRS.FileBookingId = BookingRQ.FileBookingId;
                 BookRS.Status = "Fail";
@@ -39,7 +38,7 @@ namespace HotelSources
                                 CP.AmountPercent.Percent = Convert.ToDecimal((double)Policy["ratio"] * 100);
                                 DateTime CP_Date = BookingRQ.StayDateRange.Start;
                                 if (policies.Count > 0 && pcount != policies.Count - 1)
-                                    CP_Date = Convert.ToDateTime(BookingRQ.StayDateRange.Start.AddDays(-Convert.ToInt32(policies[pcount + 1]["days_remaining"]))).AddDays(-1);
+                                    CP_Date = BookingRQ.StayDateRange.Start.AddDays(-Convert.ToInt32(policies[pcount + 1]["days_remaining"])).AddDays(-1);
                                 CancelPolicy.getCancelPolicyDeadLine(ref CP, BookingRQ.Agent, BookingRQ.StayDateRange.Start.AddDays(-Convert.ToInt32(Policy["days_remaining"])), CP_Date, traceid, "HotelsPro", ref CPs);
                                 pcount++;
                             }
@@ -51,12 +50,12 @@ namespace HotelSources
                         {
                             if (docPre != null && docPre["additional_info"] != null && !string.IsNullOrEmpty(docPre["additional_info"].ToString()))
                             {
-                                BookRS.ImportantInfo = WebUtility.HtmlEncode((string)docPre["additional_info"].ToString()) + "<br/>";
+                                BookRS.ImportantInfo = WebUtility.HtmlEncode(docPre["additional_info"].ToString()) + "<br/>";
                             }
                             dynamic temp = root["detail"];
                             if (temp != null && !string.IsNullOrEmpty(temp.ToString()))
                             {
-                                BookRS.ImportantInfo += WebUtility.HtmlEncode((string)temp.ToString()) + "<br/>";
+                                BookRS.ImportantInfo += WebUtility.HtmlEncode(temp.ToString()) + "<br/>";
                             }
                             if (!string.IsNullOrEmpty(BookingRQ.Remarks))
                                 BookRS.ImportantInfo = BookRS.ImportantInfo + "<b>Customer Remarks:</b>" + WebUtility.HtmlEncode(BookingRQ.Remarks) + "<br/><br/>";

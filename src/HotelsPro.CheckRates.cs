@@ -60,7 +60,7 @@ namespace HotelSources
 
         #endregion
 
-        #region 1. CheckRate RQ
+        #region CheckRate RQ
         /// <summary>
         /// Builds the provision request path from the room type code
         /// </summary>

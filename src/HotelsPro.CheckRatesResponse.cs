@@ -15,8 +15,7 @@ namespace HotelSources
             string strResponse = string.Empty;
             try
             {
-                var jsonResult = JsonConvert.DeserializeObject(PreBookingRS);
-                dynamic obj = jsonResult;
+                dynamic obj = JsonConvert.DeserializeObject(PreBookingRS);
                 CheckRatesRS CheckRatesResponse = new CheckRatesRS();
                 CheckRatesResponse.TraceId = traceid;
                 CheckRatesResponse.Status = "Fail";
@@ -47,10 +46,10 @@ namespace HotelSources
                                 cancelpen.AmountPercent.Percent = Convert.ToDecimal((double)policy["ratio"] * 100);
                                 var deadtime = CheckRatesRequest.StayDateRange.Start;
                                 if (i + 1 <= policies.Count - 1)
-                                    deadtime = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(policies[i + 1]["days_remaining"])).AddDays(-1));
+                                    deadtime = CheckRatesRequest.StayDateRange.Start.AddDays(-Convert.ToInt32(policies[i + 1]["days_remaining"])).AddDays(-1);
                                 if (string.IsNullOrEmpty(supplierdeadline))
-                                    supplierdeadline = Convert.ToDateTime(Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(policy["days_remaining"]))).ToString("yyyy-MM-dd");
-                                CancelPolicy.getCancelPolicyDeadLine(ref cancelpen, CheckRatesRequest.Agent, Convert.ToDateTime(CheckRatesRequest.StayDateRange.Start).AddDays(-Convert.ToInt32(policy["days_remaining"])), deadtime, traceid, "HotelsPro", ref CancelPenalties);
+                                    supplierdeadline = CheckRatesRequest.StayDateRange.Start.AddDays(-Convert.ToInt32(policy["days_remaining"])).ToString("yyyy-MM-dd");
+                                CancelPolicy.getCancelPolicyDeadLine(ref cancelpen, CheckRatesRequest.Agent, CheckRatesRequest.StayDateRange.Start.AddDays(-Convert.ToInt32(policy["days_remaining"])), deadtime, traceid, "HotelsPro", ref CancelPenalties);
                                 i++;
                             }
                             Cancellations.CancelPenalties = CancelPenalties.ToArray();

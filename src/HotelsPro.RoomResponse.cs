@@ -15,8 +15,7 @@ namespace HotelSources
             try
             {
 
-                var priceRSRaw = JsonConvert.DeserializeObject(pPriceRS);
-                dynamic dynObj = priceRSRaw;
+                dynamic dynObj = JsonConvert.DeserializeObject(pPriceRS);
                 var responseInfo = dynObj.results;
 
                 string[] hotelIdDetail = hotelId.Split('|');
@@ -28,8 +27,7 @@ namespace HotelSources
                 hotelInfo.TransactionIdentifier = traceid;
                 hotelInfo.TimeStamp = DateTime.Now;
                 hotelInfo.SourceId = (int)HotelSource.HotelsPro;
-                var hotelNode = responseInfo;
-                if (hotelNode != null)
+                if (responseInfo != null)
                 {
                     foreach (var hotel in responseInfo)
                     {
@@ -167,7 +165,7 @@ namespace HotelSources
                                         DateTime calDeadLine = _searchRequest.Request.StayDateRange.Start;
                                         if (policies.Count > 0 && i != policies.Count - 1)
                                         {
-                                            calDeadLine = Convert.ToDateTime(calDeadLine.AddDays(-Convert.ToInt32(policies[i + 1].days_remaining))).AddDays(-1);
+                                            calDeadLine = calDeadLine.AddDays(-Convert.ToInt32(policies[i + 1].days_remaining)).AddDays(-1);
                                         }
                                         if (string.IsNullOrEmpty(Deadline))
                                         {
@@ -183,7 +181,7 @@ namespace HotelSources
                                     currentRoom.CheckCNX = true;
                                 }
                                 #endregion
-                                #region New Code
+                                #region Room Type Code
                                 string sellingPrice = string.Empty;
                                 if (rooms.minimum_selling_price != null && !string.IsNullOrEmpty(rooms.minimum_selling_price.ToString()) && Convert.ToDecimal(rooms.minimum_selling_price) > Convert.ToDecimal(rooms.price))
                                 {

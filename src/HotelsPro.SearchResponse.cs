@@ -29,12 +29,12 @@ namespace HotelSources
                         objHsd.CountryCode = _searchRequest.Request.HotelCity.CountryCode;
                         _searchRequest.dsHotelData = objHsd.GetHotelDetail();
                     }
-                    SupplierCount = (int)SupplierCount + results.Count;
+                    SupplierCount = SupplierCount + results.Count;
                     foreach (var item in results)
                     {
                         var products = item["products"];
                         HotelStay hotel = new HotelStay();
-                        hotel.SourceId = 45;
+                        hotel.SourceId = (int)HotelSource.HotelsPro;
                         hotel.BasicPropertyInfo = new BasicPropertyInfoType();
                         hotel.BasicPropertyInfo.HotelCode = item["hotel_code"];
                         HotelProperty.GetCommonHotelInfo(_searchRequest.dsHotelData, "HotelsPro", ref response, ref hotel);
@@ -77,13 +77,13 @@ namespace HotelSources
                                 Audit.Add(_searchRequest.TraceId, "GetSearchRS", ex.Message, ex.ToString(), "HotelsPro", false, "", "", 0, 0);
                             }
                             //when hotel iformationnot found 
-                            hotel.BasicPropertyInfo.HotelCode = "0" + "|" + item["hotel_code"];
+                            hotel.BasicPropertyInfo.HotelCode = "0|" + item["hotel_code"];
                             if (string.IsNullOrEmpty(hotel.BasicPropertyInfo.HotelName))
                             {
                                 continue;
                             }
                         }
-                        string roomPrice = string.Empty, boardBasis = string.Empty; ;
+                        string roomPrice = string.Empty, boardBasis = string.Empty;
                         decimal hotelPrice = 0;
                         foreach (var room in item["products"])
                         {

@@ -42,8 +42,7 @@ namespace HotelSources
             sb.Append("book/" + doc["code"] + "?"
                                 + nameString
                                 + "&agency_ref_id=" + traceid
-                                + "&special_request=" + FormValue(BookRequest.Remarks)
-                                + "");
+                                + "&special_request=" + FormValue(BookRequest.Remarks));
             return sb.ToString();
         }
 
@@ -190,8 +189,7 @@ namespace HotelSources
 
         private string GetInfo(string total, string currency, string supplierdeadline)
         {
-            string info = string.Empty;
-            info = total + "|" + currency + "|" + (supplierdeadline == "" ? "supplierdeadline" : Convert.ToDateTime(supplierdeadline).ToString("yyyy-MM-dd"));
+            string info = total + "|" + currency + "|" + (supplierdeadline == "" ? "supplierdeadline" : Convert.ToDateTime(supplierdeadline).ToString("yyyy-MM-dd"));
             return EncryptDecryptData.Encode(info);
         }
     }

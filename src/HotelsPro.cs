@@ -183,9 +183,9 @@ namespace HotelSources
                 GuestCountType childCount = roomStayCandidateType.GuestCounts.Where(x => x.PaxCode == "8").FirstOrDefault();
                 if (childCount != null)
                 {
-                    for (int i = 0; i <= Convert.ToInt32(childCount.Count) - 1; i++)
+                    for (int i = 0; i <= childCount.Count - 1; i++)
                     {
-                        paxes = paxes + "," + (childCount.Age.Split(',')[i]).ToString();
+                        paxes = paxes + "," + childCount.Age.Split(',')[i];
                     }
                 }
             }
